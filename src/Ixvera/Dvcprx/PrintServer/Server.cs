@@ -1,0 +1,100 @@
+using Ixvera.IFace.AO;
+using Ixvera.IFace.PrintI;
+using Ixvera.Proglibs.Dus;
+
+namespace Ixvera.Dvcprx.PrintServer
+{
+    internal class Server : IPrintDevice
+    {
+        public void Register()
+        {
+            PrintDeviceConnector.RegisterServer( this );
+        }
+
+
+        public void Unregister()
+        {
+            PrintDeviceConnector.UnregisterServer();
+        }
+
+
+        public IPrinter RegisterClient( IPrintDeviceClient client )
+        {
+            // The printer is returned right away, while the client is attached later on the worker
+            // thread.
+            var print = new Printer();
+
+            State.Get.ActiveObject.Schedule
+                ( 
+                    () =>
+                         {
+                            State.Inner inner = State.Get.InnerData;
+
+                            // Only one client may be attached at a time; a second registration
+                            // trips this assertion.
+                            Dus.Assert( inner.DeviceClient == null );
+                            inner.DeviceClient = client;
+
+                            Dus.Assert( inner.Printer == null );
+                            inner.Printer = print;
+
+                            // Connected comes before ObstructionResolved so the client sees a
+                            // usable device.
+                            client.Connected();
+
+                            client.ObstructionResolved();
+                        }
+                );
+
+            return print;
+        }
+
+
+        public void RegisterSuspendClient( IPrinterSuspendClient client )
+        {
+            State.Get.ActiveObject.Schedule
+            (
+                () =>
+                {
+                    State.Get.InnerData.SuspendClient = client;
+                }
+            );
+        }
+
+
+        public void ResetReconditionAction( ReconditionActionType action )
+        {
+            State.Get.ActiveObject.Schedule
+            (
+                () =>
+                {
+                }
+            );
+        }
+
+
+        public void UnregisterClient( IPrintDeviceClient client )
+        {
+            State.Get.ActiveObject.Schedule
+            (
+                () =>
+                {
+                    // Only the device client is cleared; the printer reference stays set.
+                    State.Get.InnerData.DeviceClient = null;
+                }
+            );
+        }
+
+
+        public void UnregisterSuspendClient( IPrinterSuspendClient client )
+        {
+            State.Get.ActiveObject.Schedule
+            (
+                () => 
+                {
+                    State.Get.InnerData.SuspendClient = null;
+                }
+            );
+        }
+    }
+}
