@@ -10,6 +10,10 @@ namespace Ixvera.Dvcprx.PrintServer
     {
         Server Server;
 
+        public Module() : base( Defines.ModuleName )
+        {
+        }
+
         protected override void Init()
         {
             // The shared state must exist before anything is scheduled, since every later step

@@ -79,8 +79,9 @@ namespace Ixvera.Dvcprx.PrintServer
             (
                 () =>
                 {
-                    // Only the device client is cleared; the printer reference stays set.
+                    // The printer goes with its client, so another client can attach.
                     State.Get.InnerData.DeviceClient = null;
+                    State.Get.InnerData.Printer      = null;
                 }
             );
         }
