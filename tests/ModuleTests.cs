@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using Ixvera.Dvcprx.PrintServer;
 using Ixvera.IFace.PrintI;
@@ -44,8 +45,24 @@ public class ModuleTests : IPrintDeviceClient, IDisposable
         module.Run( Module.Phase.Start );
         Expect( "Connected" );
 
+        // A set's delay that ends after termination finds the state cleared and must not fail.
+        int nullReferences = 0;
+        EventHandler<FirstChanceExceptionEventArgs> count = ( sender, args ) =>
+        {
+            if ( args.Exception is NullReferenceException )
+            {
+                Interlocked.Increment( ref nullReferences );
+            }
+        };
+        AppDomain.CurrentDomain.FirstChanceException += count;
+        OpenSet( "set" ).Close( Monitor( "close" ), SetDelimiter.SetDelimiterFinished, default );
+
         module.Run( Module.Phase.Terminate );
         Assert.Null( PrintDeviceConnector.Server );
+
+        Thread.Sleep( 1500 );
+        AppDomain.CurrentDomain.FirstChanceException -= count;
+        Assert.Equal( 0, nullReferences );
     }
 
     [Fact]

@@ -53,10 +53,10 @@ namespace Ixvera.Dvcprx.PrintServer
 
                     Dus.Assert( inner.DeviceClient != null );
 
-                    // The client is told again that the device is connected 20000 ms after start,
-                    // on the worker thread.
+                    // The client, if one is still attached, is told again that the device is
+                    // connected 20000 ms after start, on the worker thread.
                     State.Get.DelayedSchedule( 20000, 
-                        () => inner.DeviceClient.Connected() 
+                        () => inner.DeviceClient?.Connected() 
                     );
 
                     ConfirmStart();

@@ -18,7 +18,7 @@ namespace Ixvera.Dvcprx.PrintServer
         /// </summary>
         internal Set( IProgressMonitor monitor, SetAttributes attributes )
         {
-            ManualResetEvent waiter = new ManualResetEvent( false );
+            using ManualResetEvent waiter = new ManualResetEvent( false );
             State.Get.ActiveObject.Schedule
             (
                 () =>

@@ -18,7 +18,7 @@ namespace Ixvera.Dvcprx.PrintServer
                     SheetAttributes attributes, MediaAttributes media
                 )
         {
-            ManualResetEvent waiter = new ManualResetEvent( false );
+            using ManualResetEvent waiter = new ManualResetEvent( false );
             State.Get.ActiveObject.Schedule
             (
                 () =>

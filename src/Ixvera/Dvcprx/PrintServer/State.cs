@@ -97,15 +97,16 @@ namespace Ixvera.Dvcprx.PrintServer
 
 
         /// <summary>
-        /// The action runs once on the worker after time milliseconds, and the timer disposes
-        /// itself after the first tick.
+        /// The action runs once on the worker after time milliseconds, unless the module has cleared
+        /// the state by then, and the timer disposes itself after its one tick.
         /// </summary>
         internal void DelayedSchedule( int time, Action action )
         {
             System.Timers.Timer timer = new System.Timers.Timer( time );
+            timer.AutoReset = false;
             timer.Elapsed += ( sender, args ) =>
             {
-                Get.ActiveObject.Schedule(
+                Get?.ActiveObject.Schedule(
                     () =>
                     {
                         action.Invoke();
