@@ -92,12 +92,12 @@ namespace Ixvera.Dvcprx.PrintServer
                     State.Inner inner = State.Get.InnerData;
                     // The count of sets is taken before revoking, so suspension is reported only
                     // if there was work to drop.
-                    int     numbofSheet = inner.Sets.Count;
+                    int     numberOfSets = inner.Sets.Count;
 
                     // Revoking completes and removes the sheets but leaves the sets registered.
                     inner.Sets.ForEach( set => set.Revoke() );
 
-                    if ( numbofSheet > 0 )
+                    if ( numberOfSets > 0 )
                     {
                         inner.DeviceClient.ProcessingSuspended();
                     }
