@@ -22,7 +22,7 @@ namespace Ixvera.Dvcprx.PrintServer
         {
             // The printer is returned right away, while the client is attached later on the worker
             // thread.
-            var print = new Printer();
+            var printer = new Printer();
 
             State.Get.ActiveObject.Schedule
                 ( 
@@ -36,7 +36,7 @@ namespace Ixvera.Dvcprx.PrintServer
                             inner.DeviceClient = client;
 
                             Dus.Assert( inner.Printer == null );
-                            inner.Printer = print;
+                            inner.Printer = printer;
 
                             // Connected comes before ObstructionResolved so the client sees a
                             // usable device.
@@ -46,7 +46,7 @@ namespace Ixvera.Dvcprx.PrintServer
                         }
                 );
 
-            return print;
+            return printer;
         }
 
 
