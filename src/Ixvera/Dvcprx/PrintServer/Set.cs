@@ -102,10 +102,6 @@ namespace Ixvera.Dvcprx.PrintServer
             (
                 () =>
                 {
-                    // The local copy lets the delayed check see whether this set is still pending
-                    // when the timer fires.
-                    Set currentSet = this;
-
                     closeMonitor = monitor;
 
                     // Only a finished delimiter schedules a print one second later; other
@@ -117,7 +113,7 @@ namespace Ixvera.Dvcprx.PrintServer
                             Dus.Trace2("");
 
                             // A set that was ejected in the meantime is skipped.
-                            if ( State.Get.InnerData.Sets.Contains( currentSet ) )
+                            if ( State.Get.InnerData.Sets.Contains( this ) )
                             {
                                 Dus.Trace2("");
                                 State.Get.PrintAllClosed( false );
