@@ -113,7 +113,7 @@ namespace Ixvera.Dvcprx.PrintServer
                     }
                 );
 
-                ( ( System.Timers.Timer ) sender ).Dispose();
+                timer.Dispose();
             };
             timer.Start();
         }
